@@ -12,7 +12,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Xml;
-using GameUpdater.Zip.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace GameUpdater
 {
@@ -335,7 +335,7 @@ namespace GameUpdater
         {
             if (!StartDownloadFilesList(false, false, true)) return;
            
-            if (!StartUpdateSystem(false, false, true)) return;
+            if (!StartUpdateSystem(true, false, true)) return;
             AutoStartGame();
         }
         private void _worker_DoWorkNoSleep(object sender, DoWorkEventArgs e)
@@ -614,6 +614,8 @@ namespace GameUpdater
 
         public bool StartDownloadFilesList(bool full, bool other = false,bool skill = false, bool no_sleep = false)
         {
+            _myWebClient.DownloadProgressChanged -= ProgressChanged;
+            _myWebClient.DownloadFileCompleted -= FileCompleted;
             _myWebClient.DownloadProgressChanged += ProgressChanged;
             _myWebClient.DownloadFileCompleted += FileCompleted;
 
@@ -659,6 +661,8 @@ namespace GameUpdater
                             _download_url = Globals.reserv_fullUpdateURL;
                         else if (other) //Загрузка secondary
                             _download_url = Globals.reserv_otherUpdateURL;
+                        else if (skill)
+                            _download_url = Globals.reserv_SkillpatchUpdateURL;
                         else //загрузка полноценного патча
                             _download_url = Globals.reserv_fastUpdateURL;
                         if (!downloadFile(_download_url + "files.xml", xmlZip))
