@@ -37,6 +37,7 @@ namespace GameUpdater
         public static string reserv_fullUpdateURL = "http://127.0.0.1:8081/full/";
         public static string reserv_otherUpdateURL = "http://127.0.0.1:8081/other/";
         public static string reserv_SkillpatchUpdateURL = "http://127.0.0.1:8081/skill/";
+        public static string reserv_NoSleepPatchUpdateURL = "http://127.0.0.1:8081/nosleep/";
 
         // self-update of the updater
         public static bool selfUpdate = true;

@@ -82,16 +82,21 @@ namespace GameUpdater
             {
                 var NewName = PF.Replace("new.", "");
 
-                // This retries with no delay and no limit until the old file is gone, because the
-                // copy that started this one may still hold it open while it shuts down. Each
-                // failed delete is swallowed and tried again.
+                // This retries until the old file is gone, because the copy that started this one
+                // may still hold it open while it shuts down. A failed delete is tried again after a
+                // short pause; after about five seconds the last error is thrown.
+                int tries = 0;
                 while (File.Exists(NewName))
                 {
                     try
                     {
                         File.Delete(NewName);
                     }
-                    catch { }
+                    catch
+                    {
+                        if (++tries == 100) throw;
+                        System.Threading.Thread.Sleep(50);
+                    }
                 }
 
 
@@ -101,13 +106,20 @@ namespace GameUpdater
                 string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, NewName);
                 ProcessStartInfo psi = new ProcessStartInfo
                 {
+                    WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
                     Verb = "runas",
                     FileName = fileName,
                     UseShellExecute = true
                 };
                 // Verb "runas" only works with UseShellExecute set to true. If the elevation
-                // prompt is declined, Process.Start throws.
-                Process.Start(psi);
+                // prompt is declined, this copy still closes.
+                try
+                {
+                    Process.Start(psi);
+                }
+                catch (System.ComponentModel.Win32Exception ex) when (ex.NativeErrorCode == 1223)
+                {
+                }
 
                 // Shutdown does not end the constructor, so the return is what keeps this copy
                 // from building the window and starting updates.
@@ -116,15 +128,20 @@ namespace GameUpdater
             }
             else
             {
-                // The plain-named copy clears away the staged "new." file, using the same
-                // unbounded retry as above. For example, "Updater.exe" deletes "new.Updater.exe".
+                // The plain-named copy clears away the staged "new." file, with the same retry as
+                // above, but gives up quietly. For example, "Updater.exe" deletes "new.Updater.exe".
+                int tries = 0;
                 while (File.Exists("new." + PF))
                 {
                     try
                     {
                         File.Delete("new." + PF);
                     }
-                    catch { }
+                    catch
+                    {
+                        if (++tries == 100) break;
+                        System.Threading.Thread.Sleep(50);
+                    }
                 }
             }
         
@@ -300,7 +317,7 @@ namespace GameUpdater
                 shortcut.WindowStyle = 1;    //1 - обычное окно, 7 - свернутое окно
                 shortcut.Description = Globals.updaterName;
                 // must be the exact folder the application is in
-                shortcut.WorkingDirectory = Environment.CurrentDirectory;
+                shortcut.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 // create it
                 shortcut.Save();
             }
@@ -664,7 +681,14 @@ namespace GameUpdater
                 IniFiles.SetValue("LanguageSet", "Language", UILanguage.isRUS() ? Globals.rusForIni : Globals.engForIni, Prog_config_File);
             }
 
-            StartGame();
+            try
+            {
+                StartGame();
+            }
+            catch (System.ComponentModel.Win32Exception ex) when (ex.NativeErrorCode == 1223)
+            {
+                return; // the elevation prompt was declined
+            }
             Application app = Application.Current;
             // The game is started before the optional shutdown, so closing the launcher does not
             // stop the game from launching.
@@ -689,7 +713,14 @@ namespace GameUpdater
                 IniFiles.SetValue("L2Updater", "Language", "Russian", IniFiles.GetUpdaterConfigName());
             }
 
-            StartGame();
+            try
+            {
+                StartGame();
+            }
+            catch (System.ComponentModel.Win32Exception ex) when (ex.NativeErrorCode == 1223)
+            {
+                return; // the elevation prompt was declined
+            }
             Application app = Application.Current;
             if (Globals.ShutdownOnStart)
             {

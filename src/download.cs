@@ -217,6 +217,7 @@ namespace GameUpdater
         private static Dictionary<string,string> _files = new Dictionary<String, String>();
 
         private bool _animStarted = false;
+        private bool _loginStarted = false, _gameStarted = false, _onlineStarted = false;
         private BackgroundWorker _worker = new BackgroundWorker();
         private string statusS = "";
 
@@ -305,7 +306,7 @@ namespace GameUpdater
         {
             if (!StartDownloadFilesList(false)) return;
             
-            StartUpdateSystem(true);
+            if (!StartUpdateSystem(true)) return;
             AutoStartGame();
         }
         
@@ -342,7 +343,7 @@ namespace GameUpdater
         {
             if (!StartDownloadFilesList(false, false, false, true)) return;
            
-            if (!StartUpdateSystem(false, false, false, true)) return;
+            if (!StartUpdateSystem(true, false, false, true)) return;
             AutoStartGame();
         }
 
@@ -445,18 +446,21 @@ namespace GameUpdater
 
         public void Refresh()
         {
-            if (Globals.useLoginStatus)
+            if (Globals.useLoginStatus && !_loginStarted)
             {
+                _loginStarted = true;
                 var lT = new Thread(pingLogin) { IsBackground = true };
                 lT.Start();
             }
-            if (Globals.useGameStatus)
+            if (Globals.useGameStatus && !_gameStarted)
             {
+                _gameStarted = true;
                 var lT = new Thread(pingGame) { IsBackground = true };
                 lT.Start();
             }
-            if (Globals.useOnline)
+            if (Globals.useOnline && !_onlineStarted)
             {
+                _onlineStarted = true;
                 var lT = new Thread(pingOnline) { IsBackground = true };
                 lT.Start();
             }
@@ -536,31 +540,36 @@ namespace GameUpdater
                     return false;
                 }
                 var _updaterUrl = Globals.updaterURL;
-                if (!IsUrlExist(_updaterUrl) && Globals.useReservUpdate)
+                isUpdaterURL = IsUrlExist(_updaterUrl);
+                if (!isUpdaterURL && Globals.useReservUpdate)
                 {
                     _updaterUrl = Globals.reserv_updaterURL;
                     if (IsUrlExist(_updaterUrl)) isUpdaterURL = true;
                 }
                 if (isUpdaterURL)
                 {
+                    _download_error = false;
                     _ma.Reset();
                     Task.Factory.StartNew(() =>
                     {
                         try
                         {
+                            _myWebClient.DownloadProgressChanged -= ProgressChanged;
+                            _myWebClient.DownloadFileCompleted -= FileCompleted;
                             _myWebClient.DownloadProgressChanged += ProgressChanged;
                             _myWebClient.DownloadFileCompleted += FileCompleted;
                             _myWebClient.DownloadFileAsync(new Uri(_updaterUrl),
                                 Globals.selfArchive ? appExeName + ".zip" : "new." + appExeName);
                         }
-                        catch (WebException)
+                        catch (Exception)
                         {
                             isUpdaterURL = false;
+                            _ma.Set();
                         }
                     });
                     _ma.WaitOne();
                 }
-                if (!isUpdaterURL)
+                if (!isUpdaterURL || _download_error)
                 {
                     statusLabel(5, exeName);
 
@@ -579,8 +588,14 @@ namespace GameUpdater
                             AppDomain.CurrentDomain.BaseDirectory,Globals.selfPassword);
                     }
                     var exeName2 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "new." + appExeName);
-                    var startInfo = new ProcessStartInfo {Verb = "runas", FileName = exeName2, UseShellExecute = true};
-                    Process.Start(startInfo);
+                    var startInfo = new ProcessStartInfo {Verb = "runas", FileName = exeName2, UseShellExecute = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory};
+                    try
+                    {
+                        Process.Start(startInfo);
+                    }
+                    catch (Win32Exception ex) when (ex.NativeErrorCode == 1223) // the elevation prompt was declined
+                    {
+                    }
                     Process.GetCurrentProcess().Kill();
                     return false;
                 }
@@ -663,6 +678,8 @@ namespace GameUpdater
                             _download_url = Globals.reserv_otherUpdateURL;
                         else if (skill)
                             _download_url = Globals.reserv_SkillpatchUpdateURL;
+                        else if (no_sleep)
+                            _download_url = Globals.reserv_NoSleepPatchUpdateURL;
                         else //загрузка полноценного патча
                             _download_url = Globals.reserv_fastUpdateURL;
                         if (!downloadFile(_download_url + "files.xml", xmlZip))
@@ -868,7 +885,8 @@ namespace GameUpdater
                         }
 
                         var _savePath = zip.Replace(AppDomain.CurrentDomain.BaseDirectory, "");
-                        _savePath = _savePath.Substring(0, _savePath.LastIndexOf("\\", StringComparison.Ordinal));
+                        int _slash = _savePath.LastIndexOf("\\", StringComparison.Ordinal);
+                        _savePath = _slash < 0 ? "." : _savePath.Substring(0, _slash);
                         if (!downloadFile(_download_url + value + ".zip", zip))
                         {
                             if (Cancel)
@@ -885,6 +903,8 @@ namespace GameUpdater
                                     _var_url = Globals.reserv_otherUpdateURL;
                                 else if (skill)
                                     _var_url = Globals.reserv_SkillpatchUpdateURL;
+                                else if (no_sleep)
+                                    _var_url = Globals.reserv_NoSleepPatchUpdateURL;
                                 else //загрузка полноценного патча
                                     _var_url = Globals.reserv_fastUpdateURL;
                                 if (!downloadFile(_var_url + value + ".zip", zip))
@@ -976,7 +996,7 @@ namespace GameUpdater
 
         private bool unzipFile(string zipPath, string savePath, string pass = null)
         {
-            FileStream fsw = null;
+            FileStream fsw = null, fs = null;
             
             try
             {
@@ -999,7 +1019,7 @@ namespace GameUpdater
                     if (!entryPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase)) continue;
                     FileInfo fi = new FileInfo(entryPath);
                     if (fi.Directory != null && !fi.Directory.Exists) fi.Directory.Create();
-                    var fs = fi.Create();
+                    fs = fi.Create();
 
                     var data = new byte[s.Length];
 
@@ -1015,6 +1035,7 @@ namespace GameUpdater
             catch (Exception)
             {
                 if (fsw != null) fsw.Close();
+                if (fs != null) fs.Close();
                 return false;
             }
             return true;
@@ -1091,6 +1112,7 @@ namespace GameUpdater
                 }
                 else
                 {
+                    ping.Close();
                     connected = false;
                 }
             }

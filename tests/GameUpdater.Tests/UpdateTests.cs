@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace GameUpdater.Tests
@@ -142,19 +144,25 @@ namespace GameUpdater.Tests
                     Assert.True(download.StartDownloadFilesList(false) && download.StartUpdateSystem(true));
                     Assert.Equal("reserve file", File.ReadAllText(Sandbox.Client(@"\system\file.dat")));
 
-                    // the skill patch falls back to its own reserve folder, for the list and for a file
-                    server.Publish("skill", @"\system\skill.dat", "reserve skill");
-                    Globals.SkillpatchUpdateURL = down;
+                    // the skill and no-sleep patches fall back to their own reserve folders, for the list and for a file
                     Globals.reserv_SkillpatchUpdateURL = server.Url + "skill/";
-                    Assert.True(download.StartDownloadFilesList(false, false, true) && download.StartUpdateSystem(true, false, true));
-                    Assert.Equal("reserve skill", File.ReadAllText(Sandbox.Client(@"\system\skill.dat")));
-                    File.Delete(Sandbox.Client(@"\system\skill.dat"));
-                    server.Publish("main", @"\system\skill.dat", "reserve skill");
-                    server.Delete("main/system/skill.dat.zip");
-                    Globals.SkillpatchUpdateURL = server.Url + "main/";
-                    download.StartUpdateSkill();
-                    Assert.True(Sandbox.WaitFor(() => File.Exists(Sandbox.Client(@"\system\skill.dat"))
-                                                      && download.Label == UILanguage.GetVariable(9)), download.Label);
+                    Globals.reserv_NoSleepPatchUpdateURL = server.Url + "nosleep/";
+                    foreach (var patch in new[] { "skill", "nosleep" })
+                    {
+                        bool skill = patch == "skill";
+                        string listed = @"\system\" + patch + ".dat";
+                        server.Publish(patch, listed, "reserve " + patch);
+                        Globals.SkillpatchUpdateURL = Globals.NoSleepPatchUpdateURL = down;
+                        Assert.True(download.StartDownloadFilesList(false, false, skill, !skill) && download.StartUpdateSystem(true, false, skill, !skill));
+                        Assert.Equal("reserve " + patch, File.ReadAllText(Sandbox.Client(listed)));
+                        File.Delete(Sandbox.Client(listed));
+                        server.Publish("main", listed, "reserve " + patch);
+                        server.Delete("main/system/" + patch + ".dat.zip");
+                        Globals.SkillpatchUpdateURL = Globals.NoSleepPatchUpdateURL = server.Url + "main/";
+                        if (skill) download.StartUpdateSkill(); else download.StartUpdateNoSleep();
+                        Assert.True(Sandbox.WaitFor(() => File.Exists(Sandbox.Client(listed))
+                                                          && download.Label == UILanguage.GetVariable(9)), patch + ": " + download.Label);
+                    }
 
                     Globals.fastUpdateURL = Globals.reserv_fastUpdateURL = down;
                     Assert.False(download.StartDownloadFilesList(false));
@@ -177,7 +185,7 @@ namespace GameUpdater.Tests
             {
                 using (var server = new UpdateServer())
                 {
-                    server.Publish("fast", @"\system\option.ini", "server", @"\system_eng\option.ini", "server", @"\system\c.dat", "c");
+                    server.Publish("fast", @"\system\option.ini", "server", @"\system_eng\option.ini", "server", @"\system\c.dat", "c", @"\root.dat", "root");
                     server.Zip("fast/system/c.dat.zip", "c.dat", "c", "../../evil.dat", "evil");
                     Globals.fastUpdateURL = server.Url + "fast/";
                     Globals.softCheck = new[] { "option.ini" };
@@ -191,13 +199,14 @@ namespace GameUpdater.Tests
                     Assert.Equal("server", File.ReadAllText(Sandbox.Client(@"\system_eng\option.ini")));
                     Assert.False(File.Exists(Sandbox.Client(@"\system\old.bin")));
                     Assert.Equal("c", File.ReadAllText(Sandbox.Client(@"\system\c.dat")));
+                    Assert.Equal("root", File.ReadAllText(@".\root.dat"));
                     Assert.False(File.Exists("evil.dat"));
                 }
             });
         }
 
         [Fact]
-        public void SelfCheckPassesOnTheSameVersionAndStopsWhenNoVersionCanBeRead()
+        public void SelfCheckPassesOnTheSameVersionAndStopsWhenNoVersionOrNoNewUpdaterCanBeFetched()
         {
             Sandbox.Run(() =>
             {
@@ -219,6 +228,31 @@ namespace GameUpdater.Tests
                     Assert.False(download.CheckSelf());
                     Assert.Equal(UILanguage.GetVariable(5).Replace("%S", stale), download.Label);
                     Assert.False(download.SimpleCheckActive || download.FullCheckActive || download.StartActive);
+
+                    // a newer version whose updater can't be fetched: no address answers, or the download fails
+                    server.Write("version.txt", "1.3");
+                    Globals.txtVersionURL = server.Url + "version.txt";
+                    Globals.updaterURL = Globals.reserv_updaterURL = down;
+                    Assert.False(download.CheckSelf());
+                    Assert.Equal(UILanguage.GetVariable(5).Replace("%S", stale), download.Label);
+                    Assert.False(Sandbox.WaitFor(() => download.Value1 == 100, 1)); // no download was tried
+                    var broken = new TcpListener(IPAddress.Loopback, 0);
+                    broken.Start();
+                    new Thread(() =>
+                    {
+                        foreach (string status in new[] { "200 OK", "500 Internal Server Error" }) // HEAD, then GET
+                            using (var client = broken.AcceptTcpClient())
+                            {
+                                var stream = client.GetStream();
+                                stream.Read(new byte[4096], 0, 4096);
+                                byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                                stream.Write(reply, 0, reply.Length);
+                            }
+                    }) { IsBackground = true }.Start();
+                    Globals.updaterURL = "http://" + broken.LocalEndpoint + "/GameUpdater.exe";
+                    Assert.False(download.CheckSelf());
+                    Assert.Equal(UILanguage.GetVariable(5).Replace("%S", stale), download.Label);
+                    broken.Stop();
                 }
             });
         }
