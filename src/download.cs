@@ -370,10 +370,10 @@ namespace GameUpdater
         public void AutoStartGame()
         {
             if (!Globals.autoStart) return;
-            for (int i = 0; i < Convert.ToInt32(Globals.autoStartDelay); i++)
+            for (int i = 0; i < Globals.autoStartDelay; i++)
             {
                 if (!Autostart) return;
-                statusLabel(2, (Convert.ToInt32(Globals.autoStartDelay) - i).ToString());
+                statusLabel(2, (Globals.autoStartDelay - i).ToString());
                 Thread.Sleep(1000);
             }
             statusLabel(3);
@@ -434,7 +434,7 @@ namespace GameUpdater
 
         public void animThread()
         {
-            while (true == true)
+            while (true)
             {
                 for (int i = 1; i < Globals.animCount + 1; i++)
                 {
@@ -449,33 +449,28 @@ namespace GameUpdater
             if (Globals.useLoginStatus && !_loginStarted)
             {
                 _loginStarted = true;
-                var lT = new Thread(pingLogin) { IsBackground = true };
-                lT.Start();
+                new Thread(pingLogin) { IsBackground = true }.Start();
             }
             if (Globals.useGameStatus && !_gameStarted)
             {
                 _gameStarted = true;
-                var lT = new Thread(pingGame) { IsBackground = true };
-                lT.Start();
+                new Thread(pingGame) { IsBackground = true }.Start();
             }
             if (Globals.useOnline && !_onlineStarted)
             {
                 _onlineStarted = true;
-                var lT = new Thread(pingOnline) { IsBackground = true };
-                lT.Start();
+                new Thread(pingOnline) { IsBackground = true }.Start();
             }
 
             if (Globals.useAnimation && !_animStarted)
             {
                 _animStarted = true;
-                var t = new Thread(animThread) { IsBackground = true };
-                t.Start();
+                new Thread(animThread) { IsBackground = true }.Start();
             }
             if (Globals.selfUpdate && !_selfCheck)
             {
                 _selfCheck = true;
-                var aT = new Thread(selfThread) { IsBackground = true };
-                aT.Start();
+                new Thread(selfThread) { IsBackground = true }.Start();
             }
         }
 
@@ -587,8 +582,7 @@ namespace GameUpdater
                         unzipFile(appExeName + ".zip",
                             AppDomain.CurrentDomain.BaseDirectory,Globals.selfPassword);
                     }
-                    var exeName2 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "new." + appExeName);
-                    var startInfo = new ProcessStartInfo {Verb = "runas", FileName = exeName2, UseShellExecute = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory};
+                    var startInfo = new ProcessStartInfo {Verb = "runas", FileName = exeName, UseShellExecute = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory};
                     try
                     {
                         Process.Start(startInfo);
@@ -694,8 +688,7 @@ namespace GameUpdater
                             {
                                 statusLabel(6, " 1:  " + exeName);
 
-                                var str2 = @".\DownloadLog.txt";
-                                using (StreamWriter sw = new StreamWriter(str2, true, System.Text.Encoding.Default))
+                                using (StreamWriter sw = new StreamWriter(writePath, true, System.Text.Encoding.Default))
                                 {
                                     sw.WriteLine("Error code 1 => " + DateTime.Now + " => Can't use reserv update url => " +
                                                  exeName);
