@@ -29,7 +29,7 @@ namespace GameUpdater
             }
         }
 
-        #region __Property
+        #region Properties
 
         public bool Login
         {
@@ -188,7 +188,7 @@ namespace GameUpdater
         }
         #endregion
 
-        private readonly ManualResetEvent _ma = new ManualResetEvent(false);
+        private readonly ManualResetEvent _downloadDone = new ManualResetEvent(false);
 
         public static Download Instance
         {
@@ -405,26 +405,26 @@ namespace GameUpdater
                 Online= "---";
                 while (Globals.useAutorefresh)
                 {
-                    int n = -1;
-                    int c = 0;
-                    while (n < 0 && c < 10)
+                    int players = -1;
+                    int tries = 0;
+                    while (players < 0 && tries < 10)
                     {
-                        c++;
+                        tries++;
                         try
                         {
 
                             var result = GetWebString(Globals.txtOnlineURL);
-                            n = int.Parse(result);
+                            players = int.Parse(result);
 
                         }
                         catch
                         {
-                            n = -1;
+                            players = -1;
                         }
                     }
-                    if (n >= 0 && n < int.MaxValue)
+                    if (players >= 0 && players < int.MaxValue)
                     {
-                        Online = n.ToString();
+                        Online = players.ToString();
 
 
                     }
@@ -496,13 +496,13 @@ namespace GameUpdater
             bool isUpdaterURL = true;
             string appExeName = Path.GetFileName(Assembly.GetExecutingAssembly().CodeBase);
             string exeName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "new." + appExeName);
-            string redVersion = GetWebString(Globals.txtVersionURL);
-            if (redVersion==null && Globals.useReservUpdate)
+            string serverVersion = GetWebString(Globals.txtVersionURL);
+            if (serverVersion==null && Globals.useReservUpdate)
             {
-                redVersion = GetWebString(Globals.reserv_txtVersionURL);
+                serverVersion = GetWebString(Globals.reserv_txtVersionURL);
             }
 
-            if (redVersion == null)
+            if (serverVersion == null)
             {
                 statusLabel(5, exeName);
 
@@ -514,7 +514,7 @@ namespace GameUpdater
                 return false;
             }
 
-            if (Globals.currentVersion != redVersion)
+            if (Globals.currentVersion != serverVersion)
             {
 
                 statusLabel(4);
@@ -544,7 +544,7 @@ namespace GameUpdater
                 if (isUpdaterURL)
                 {
                     _download_error = false;
-                    _ma.Reset();
+                    _downloadDone.Reset();
                     Task.Factory.StartNew(() =>
                     {
                         try
@@ -559,10 +559,10 @@ namespace GameUpdater
                         catch (Exception)
                         {
                             isUpdaterURL = false;
-                            _ma.Set();
+                            _downloadDone.Set();
                         }
                     });
-                    _ma.WaitOne();
+                    _downloadDone.WaitOne();
                 }
                 if (!isUpdaterURL || _download_error)
                 {
@@ -628,12 +628,12 @@ namespace GameUpdater
             _myWebClient.DownloadProgressChanged += ProgressChanged;
             _myWebClient.DownloadFileCompleted += FileCompleted;
 
-            string xmlZip = "update.xml";
+            string listFile = "update.xml";
             
             string appExeName = Path.GetFileName(Assembly.GetExecutingAssembly().CodeBase);
             string exeName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "new." + appExeName);
 
-            XmlTextReader reader = new XmlTextReader(xmlZip);
+            XmlTextReader reader = new XmlTextReader(listFile);
             reader.XmlResolver = null;
 
             Refresh();
@@ -656,12 +656,12 @@ namespace GameUpdater
             try
             {
 
-                if (!downloadFile(_download_url + "files.xml", xmlZip))
+                if (!downloadFile(_download_url + "files.xml", listFile))
                 {
                     if (Cancel)
                     {
                         statusLabel(1);
-                        File.Delete(AppDomain.CurrentDomain.BaseDirectory + xmlZip);
+                        File.Delete(AppDomain.CurrentDomain.BaseDirectory + listFile);
                         return setCancel();
                     }
                     if (Globals.useReservUpdate)
@@ -676,12 +676,12 @@ namespace GameUpdater
                             _download_url = Globals.reserv_NoSleepPatchUpdateURL;
                         else //загрузка полноценного патча
                             _download_url = Globals.reserv_fastUpdateURL;
-                        if (!downloadFile(_download_url + "files.xml", xmlZip))
+                        if (!downloadFile(_download_url + "files.xml", listFile))
                         {
                             if (Cancel)
                             {
                                 statusLabel(1);
-                                File.Delete(AppDomain.CurrentDomain.BaseDirectory + xmlZip);
+                                File.Delete(AppDomain.CurrentDomain.BaseDirectory + listFile);
                                 return setCancel();
                             }
                             else
@@ -694,7 +694,7 @@ namespace GameUpdater
                                                  exeName);
                                 }
 
-                                File.Delete(AppDomain.CurrentDomain.BaseDirectory + xmlZip);
+                                File.Delete(AppDomain.CurrentDomain.BaseDirectory + listFile);
                                 return setCancel();
                             }
                         }
@@ -709,7 +709,7 @@ namespace GameUpdater
                                          exeName);
                         }
 
-                        File.Delete(AppDomain.CurrentDomain.BaseDirectory + xmlZip);
+                        File.Delete(AppDomain.CurrentDomain.BaseDirectory + listFile);
                         return setCancel();
                     }
                 }
@@ -721,12 +721,12 @@ namespace GameUpdater
                         case XmlNodeType.Element:
                             if (reader.Name.Equals("set"))
                             {
-                                List<string> t = new List<string>();
+                                List<string> attributes = new List<string>();
                                 while (reader.MoveToNextAttribute())
                                 {
-                                    t.Add(reader.Value);
+                                    attributes.Add(reader.Value);
                                 }
-                                _files.Add(t[0], t[1]);
+                                _files.Add(attributes[0], attributes[1]);
                             }
                             break;
                         case XmlNodeType.Text:
@@ -735,14 +735,14 @@ namespace GameUpdater
                 }
                 reader.Close();
                 
-                File.Delete(AppDomain.CurrentDomain.BaseDirectory + xmlZip);
+                File.Delete(AppDomain.CurrentDomain.BaseDirectory + listFile);
                 return true;
             }
             catch (Exception)
             {
                 reader.Close();
 
-                File.Delete(AppDomain.CurrentDomain.BaseDirectory + xmlZip);
+                File.Delete(AppDomain.CurrentDomain.BaseDirectory + listFile);
 
                 statusLabel(6, " 3:  " + exeName);
 
@@ -784,15 +784,15 @@ namespace GameUpdater
             int i = 0;
             bool error = true;
 
-            FileStream strr = null;
+            FileStream stream = null;
 
             while (error && i < 3000)
             {
                 i++;
                 try
                 {
-                    strr = File.Open(FileName, FileMode.Open);
-                    if (strr != null) error = false;
+                    stream = File.Open(FileName, FileMode.Open);
+                    if (stream != null) error = false;
                 }
                 catch (Exception)
                 {
@@ -800,7 +800,7 @@ namespace GameUpdater
                 }
                 Thread.Sleep(1);
             }
-            if (strr != null) strr.Close();
+            if (stream != null) stream.Close();
             return !error;
         }
 
@@ -852,7 +852,7 @@ namespace GameUpdater
                         sw.WriteLine(DateTime.Now + " Check file: " + value);
                 }
 
-                bool finded = false;
+                bool keep = false;
 
                 for (int i = 0; i < Globals.softCheck.Length; i++)
                 {
@@ -860,13 +860,13 @@ namespace GameUpdater
                     {
                         if (File.Exists(path))
                         {
-                            finded = true;
+                            keep = true;
                             break;
                         }
                         break;
                     }
                 }
-                if (!finded)
+                if (!keep)
                 {
                     if (!File.Exists(path) || GetMd5HashFromFile(path) != item.Value)
                     {
@@ -889,18 +889,18 @@ namespace GameUpdater
                             }
                             if (Globals.useReservUpdate)
                             {
-                                var _var_url = "";
+                                var reservUrl = "";
                                 if (!onlySystem)
-                                    _var_url = Globals.reserv_fullUpdateURL;
+                                    reservUrl = Globals.reserv_fullUpdateURL;
                                 else if (other) //Загрузка secondary
-                                    _var_url = Globals.reserv_otherUpdateURL;
+                                    reservUrl = Globals.reserv_otherUpdateURL;
                                 else if (skill)
-                                    _var_url = Globals.reserv_SkillpatchUpdateURL;
+                                    reservUrl = Globals.reserv_SkillpatchUpdateURL;
                                 else if (no_sleep)
-                                    _var_url = Globals.reserv_NoSleepPatchUpdateURL;
+                                    reservUrl = Globals.reserv_NoSleepPatchUpdateURL;
                                 else //загрузка полноценного патча
-                                    _var_url = Globals.reserv_fastUpdateURL;
-                                if (!downloadFile(_var_url + value + ".zip", zip))
+                                    reservUrl = Globals.reserv_fastUpdateURL;
+                                if (!downloadFile(reservUrl + value + ".zip", zip))
                                 {
                                     if (Cancel)
                                     {
@@ -976,9 +976,9 @@ namespace GameUpdater
                 if(Cancel) return false;
 
                 i++;
-                _ma.Reset();
+                _downloadDone.Reset();
                 _myWebClient.DownloadFileAsync(new Uri(URL), savePath);
-                _ma.WaitOne();
+                _downloadDone.WaitOne();
 
                 if(Cancel) return false;
                 
@@ -1040,7 +1040,7 @@ namespace GameUpdater
             {
                 _download_error = true;
             }
-            _ma.Set();
+            _downloadDone.Set();
             Value1 = 100;
         }
 
@@ -1078,17 +1078,17 @@ namespace GameUpdater
         
         private static bool ping(string server)
         {
-            Socket ping = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)
+            Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)
             {
                 LingerState = new LingerOption(true, 2), 
                 NoDelay = true
             };
 
             bool connected;
-            string[] servers = server.Split(':');
+            string[] hostAndPort = server.Split(':');
             try
             {
-                ping.Connect(servers[0], Int32.Parse(servers[1]) );
+                socket.Connect(hostAndPort[0], Int32.Parse(hostAndPort[1]) );
             }
             catch (SocketException)
             {
@@ -1098,14 +1098,14 @@ namespace GameUpdater
             }
             finally
             {
-                if (ping.Connected)
+                if (socket.Connected)
                 {
-                    ping.Close();
+                    socket.Close();
                     connected = true;
                 }
                 else
                 {
-                    ping.Close();
+                    socket.Close();
                     connected = false;
                 }
             }
