@@ -689,12 +689,11 @@ namespace GameUpdater
             {
                 return; // the elevation prompt was declined
             }
-            Application app = Application.Current;
             // The game is started before the optional shutdown, so closing the launcher does not
             // stop the game from launching.
             if (Globals.ShutdownOnStart)
             {
-                app.Shutdown();
+                Application.Current.Shutdown();
             }
         }
 
@@ -721,10 +720,9 @@ namespace GameUpdater
             {
                 return; // the elevation prompt was declined
             }
-            Application app = Application.Current;
             if (Globals.ShutdownOnStart)
             {
-                app.Shutdown();
+                Application.Current.Shutdown();
             }
         }
 
@@ -745,8 +743,7 @@ namespace GameUpdater
             // This blocks the UI thread for 100 ms after cancelling, so the download gets a moment
             // to stop before shutdown.
             System.Threading.Thread.Sleep(100);
-            Application app = Application.Current;
-            app.Shutdown();
+            Application.Current.Shutdown();
         }
 
         
@@ -1234,11 +1231,10 @@ namespace GameUpdater
         private void NoFramePatchOn(object sender, RoutedEventArgs e)
         {
             DirectoryInfo dirPatch = new DirectoryInfo("./data/patch/no_frame/system/");
-            DirectoryInfo dirPatch2 = new DirectoryInfo("./data/patch/no_frame/system/");
             // On Windows, Option.ini here is the same file as system/option.ini, so this patch
             // overwrites any video preset or window mode written earlier.
             FileInfo[] FilesPatch = dirPatch.GetFiles("L2.ini");
-            FileInfo[] FilesPatch2 = dirPatch2.GetFiles("Option.ini");
+            FileInfo[] FilesPatch2 = dirPatch.GetFiles("Option.ini");
 
                 foreach (System.IO.FileInfo file in FilesPatch)
                 {
@@ -1260,9 +1256,8 @@ namespace GameUpdater
         private void NoFramePatchhOff(object sender, RoutedEventArgs e)
         {
             DirectoryInfo dirPatch = new DirectoryInfo("./data/patch/c4_original/system/");
-            DirectoryInfo dirPatch2 = new DirectoryInfo("./data/patch/c4_original/system/");
             FileInfo[] FilesPatch = dirPatch.GetFiles("L2.ini");
-            FileInfo[] FilesPatch2 = dirPatch2.GetFiles("Option.ini");
+            FileInfo[] FilesPatch2 = dirPatch.GetFiles("Option.ini");
 
                 foreach (System.IO.FileInfo file in FilesPatch)
                 {
@@ -1289,9 +1284,8 @@ namespace GameUpdater
         private void NoSleepPatchOn(object sender, RoutedEventArgs e)
         {
             DirectoryInfo dirPatch = new DirectoryInfo("./data/patch/nosleep_patch/system/");
-            DirectoryInfo dirPatch2 = new DirectoryInfo("./data/patch/nosleep_patch/system/");
             FileInfo[] FilesPatch = dirPatch.GetFiles("L2.exe");
-            FileInfo[] FilesPatch2 = dirPatch2.GetFiles("nosleep.dll");
+            FileInfo[] FilesPatch2 = dirPatch.GetFiles("nosleep.dll");
 
                 foreach (System.IO.FileInfo file in FilesPatch)
                 {
