@@ -74,23 +74,23 @@ namespace GameUpdater
             }
 
             //обновление лаунчера из файла с префиксом new.
-            var PF = Path.GetFileName(Assembly.GetExecutingAssembly().CodeBase);
+            var appExeName = Path.GetFileName(Assembly.GetExecutingAssembly().CodeBase);
             // The self-update handoff: a copy named "new.<name>" replaces the plain-named file
             // with itself, starts that file elevated and exits. Only the "new." prefix triggers
             // this, and Replace removes every "new." inside the name, not just the leading one.
-            if (PF.StartsWith("new.")) 
+            if (appExeName.StartsWith("new.")) 
             {
-                var NewName = PF.Replace("new.", "");
+                var plainName = appExeName.Replace("new.", "");
 
                 // This retries until the old file is gone, because the copy that started this one
                 // may still hold it open while it shuts down. A failed delete is tried again after a
                 // short pause; after about five seconds the last error is thrown.
                 int tries = 0;
-                while (File.Exists(NewName))
+                while (File.Exists(plainName))
                 {
                     try
                     {
-                        File.Delete(NewName);
+                        File.Delete(plainName);
                     }
                     catch
                     {
@@ -102,8 +102,8 @@ namespace GameUpdater
 
                 // Overwrite is off, so this step depends on the loop above having removed the
                 // target first.
-                File.Copy(PF, NewName);
-                string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, NewName);
+                File.Copy(appExeName, plainName);
+                string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, plainName);
                 ProcessStartInfo psi = new ProcessStartInfo
                 {
                     WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
@@ -131,11 +131,11 @@ namespace GameUpdater
                 // The plain-named copy clears away the staged "new." file, with the same retry as
                 // above, but gives up quietly. For example, "Updater.exe" deletes "new.Updater.exe".
                 int tries = 0;
-                while (File.Exists("new." + PF))
+                while (File.Exists("new." + appExeName))
                 {
                     try
                     {
-                        File.Delete("new." + PF);
+                        File.Delete("new." + appExeName);
                     }
                     catch
                     {
@@ -1394,74 +1394,74 @@ namespace GameUpdater
         /// </summary>
         private void MyPatchOn(object sender, RoutedEventArgs e)
         {
-            DirectoryInfo dir1Patch = new DirectoryInfo("./data/patch/my_patch/animations/");
-            DirectoryInfo dir2Patch = new DirectoryInfo("./data/patch/my_patch/l2text/");
-            DirectoryInfo dir3Patch = new DirectoryInfo("./data/patch/my_patch/maps/");
-            DirectoryInfo dir4Patch = new DirectoryInfo("./data/patch/my_patch/music/");
-            DirectoryInfo dir5Patch = new DirectoryInfo("./data/patch/my_patch/sounds/");
-            DirectoryInfo dir6Patch = new DirectoryInfo("./data/patch/my_patch/staticmeshes/");
-            DirectoryInfo dir7Patch = new DirectoryInfo("./data/patch/my_patch/systextures/");
-            DirectoryInfo dir8Patch = new DirectoryInfo("./data/patch/my_patch/system/");
-            DirectoryInfo dir9Patch = new DirectoryInfo("./data/patch/my_patch/textures/");
-            DirectoryInfo dirAPatch = new DirectoryInfo("./data/patch/my_patch/voice/");
+            DirectoryInfo animationsDir = new DirectoryInfo("./data/patch/my_patch/animations/");
+            DirectoryInfo l2textDir = new DirectoryInfo("./data/patch/my_patch/l2text/");
+            DirectoryInfo mapsDir = new DirectoryInfo("./data/patch/my_patch/maps/");
+            DirectoryInfo musicDir = new DirectoryInfo("./data/patch/my_patch/music/");
+            DirectoryInfo soundsDir = new DirectoryInfo("./data/patch/my_patch/sounds/");
+            DirectoryInfo staticmeshesDir = new DirectoryInfo("./data/patch/my_patch/staticmeshes/");
+            DirectoryInfo systexturesDir = new DirectoryInfo("./data/patch/my_patch/systextures/");
+            DirectoryInfo systemDir = new DirectoryInfo("./data/patch/my_patch/system/");
+            DirectoryInfo texturesDir = new DirectoryInfo("./data/patch/my_patch/textures/");
+            DirectoryInfo voiceDir = new DirectoryInfo("./data/patch/my_patch/voice/");
             // All ten folders are listed before anything is copied, so a missing folder throws
             // before any file changes.
-            FileInfo[] File1Patch = dir1Patch.GetFiles("*.*");
-            FileInfo[] File2Patch = dir2Patch.GetFiles("*.*");
-            FileInfo[] File3Patch = dir3Patch.GetFiles("*.*");
-            FileInfo[] File4Patch = dir4Patch.GetFiles("*.*");
-            FileInfo[] File5Patch = dir5Patch.GetFiles("*.*");
-            FileInfo[] File6Patch = dir6Patch.GetFiles("*.*");
-            FileInfo[] File7Patch = dir7Patch.GetFiles("*.*");
-            FileInfo[] File8Patch = dir8Patch.GetFiles("*.*");
-            FileInfo[] File9Patch = dir9Patch.GetFiles("*.*");
-            FileInfo[] FileAPatch = dirAPatch.GetFiles("*.*");
+            FileInfo[] animationsFiles = animationsDir.GetFiles("*.*");
+            FileInfo[] l2textFiles = l2textDir.GetFiles("*.*");
+            FileInfo[] mapsFiles = mapsDir.GetFiles("*.*");
+            FileInfo[] musicFiles = musicDir.GetFiles("*.*");
+            FileInfo[] soundsFiles = soundsDir.GetFiles("*.*");
+            FileInfo[] staticmeshesFiles = staticmeshesDir.GetFiles("*.*");
+            FileInfo[] systexturesFiles = systexturesDir.GetFiles("*.*");
+            FileInfo[] systemFiles = systemDir.GetFiles("*.*");
+            FileInfo[] texturesFiles = texturesDir.GetFiles("*.*");
+            FileInfo[] voiceFiles = voiceDir.GetFiles("*.*");
 
             // Copies go folder by folder. If one fails, the folders before it stay patched and the
             // rest are left as they were.
-            foreach (System.IO.FileInfo file in File1Patch)
+            foreach (System.IO.FileInfo file in animationsFiles)
                 {
                     file.CopyTo("./animations/" + file.Name, true);
                 }
-            foreach (System.IO.FileInfo file in File2Patch)
+            foreach (System.IO.FileInfo file in l2textFiles)
                 {
                     file.CopyTo("./l2text/" + file.Name, true);
                 }
-            foreach (System.IO.FileInfo file in File3Patch)
+            foreach (System.IO.FileInfo file in mapsFiles)
                 {
                     file.CopyTo("./maps/" + file.Name, true);
                 }
-            foreach (System.IO.FileInfo file in File4Patch)
+            foreach (System.IO.FileInfo file in musicFiles)
                 {
                     file.CopyTo("./music/" + file.Name, true);
                 }
-            foreach (System.IO.FileInfo file in File5Patch)
+            foreach (System.IO.FileInfo file in soundsFiles)
                 {
                     file.CopyTo("./sounds/" + file.Name, true);
                 }
-            foreach (System.IO.FileInfo file in File6Patch)
+            foreach (System.IO.FileInfo file in staticmeshesFiles)
                 {
                     file.CopyTo("./staticmeshes/" + file.Name, true);
                 }
-            foreach (System.IO.FileInfo file in File7Patch)
+            foreach (System.IO.FileInfo file in systexturesFiles)
                 {
                     file.CopyTo("./systextures/" + file.Name, true);
                 }
             // The system folder is the only one copied twice, to system and to system_eng, so both
             // language clients get the same files.
-            foreach (System.IO.FileInfo file in File8Patch)
+            foreach (System.IO.FileInfo file in systemFiles)
                 {
                     file.CopyTo("./system/" + file.Name, true);
                 }
-            foreach (System.IO.FileInfo file in File8Patch)
+            foreach (System.IO.FileInfo file in systemFiles)
                 {
                     file.CopyTo("./system_eng/" + file.Name, true);
                 }
-            foreach (System.IO.FileInfo file in File9Patch)
+            foreach (System.IO.FileInfo file in texturesFiles)
                 {
                     file.CopyTo("./textures/" + file.Name, true);
                 }
-            foreach (System.IO.FileInfo file in FileAPatch)
+            foreach (System.IO.FileInfo file in voiceFiles)
                 {
                     file.CopyTo("./voice/" + file.Name, true);
                 }
